@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component that adds no behaviour beyond MonoBehaviour.
+/// </summary>
+public class TestRender : MonoBehaviour {
+}
