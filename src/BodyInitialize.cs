@@ -252,9 +252,9 @@ public class BodyInitialize : BaseShapeScript
                     setPanels(mid, "Foot not detected", Color.magenta); //most likely because too close
                     countStand = 20;
                 }
-                //first, always checks z-distance is okay, then provides correct corrective feedback to user
+                //once the foot is tracked, checks z-distance is okay, then provides correct corrective feedback to user
                 //to line their feet up with the floor and keep in frame
-                if (Foot_Pos.z > 210)
+                else if (Foot_Pos.z > 210)
                 {
                     frames1 = new Vector3[numFloorFrames];
                     Text text = setPanels(mid, "Step forward", Color.black);
@@ -289,7 +289,7 @@ public class BodyInitialize : BaseShapeScript
                 }
                 // The far spot must be 270 to 310 deep. As in the near phase, the last else-if
                 // always passes within that range.
-                if (Foot_Pos.z < 270)
+                else if (Foot_Pos.z < 270)
                 {
                     frames2 = new Vector3[numFloorFrames];
                     Text text = setPanels(mid, "Step backwards", Color.black);
