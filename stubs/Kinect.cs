@@ -21,14 +21,12 @@ namespace Windows.Kinect
     public enum TrackingState
     {
         NotTracked = 0,
-        Inferred = 1,
         Tracked = 2,
     }
 
     public enum HandState
     {
         Unknown = 0,
-        NotTracked = 1,
         Open = 2,
         Closed = 3,
     }
