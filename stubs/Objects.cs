@@ -125,7 +125,7 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = new Vector3(1, 1, 1);
-        public Vector3 localPosition { get { return position; } set { position = value; } }
+        public Vector3 localPosition { get { return position; } }
         public Quaternion localRotation { get { return rotation; } set { rotation = value; } }
         public int childCount { get { return children.Count; } }
 
