@@ -180,11 +180,11 @@ public class ControlEqnShapes : BaseShapeScript
     //of the shape as it is being rotated by this code
     public void extractSlice()
     {
-        if (childShape != null)
+        // Once taken out, "midSlice" no longer hangs under slices until the next render.
+        if (childShape != null && slices.transform.FindChild("midSlice") != null)
         {
             extract = true;
-            // Assumes the render contains "midSlice". Detaching it lets it move independently of
-            // the held shape.
+            // Detaching it lets it move independently of the held shape.
             midSlice = slices.transform.FindChild("midSlice").gameObject;
             midSlice.transform.position = childShape.transform.position;
             midSlice.transform.parent = null;
@@ -307,10 +307,12 @@ public class ControlEqnShapes : BaseShapeScript
     void Update()
     {
         // A null slices field means the shape was destroyed with the body. The icons reset once,
-        // and the reset flag stops this from repeating every frame.
+        // and the reset flag stops this from repeating every frame. An extracted slice goes too,
+        // and with it the animation.
         if (slices == null)
         {
             Destroy(midSlice);
+            extract = false;
             if (!reset)
             {
                 baseIcon.GetComponent<Image>().sprite = uninitialized;

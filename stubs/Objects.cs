@@ -55,18 +55,28 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool keepOnLoad;
+        readonly Transform ownTransform;
 
         public GameObject(string name) : this(name, true) { }
 
         internal GameObject(string name, bool inScene)
         {
             this.name = name;
-            transform = Add(new Transform());
+            ownTransform = Add(new Transform());
             if (inScene)
                 Engine.objects.Add(this);
         }
 
-        public Transform transform { get; }
+        // As in Unity, a destroyed object's transform can no longer be reached.
+        public Transform transform
+        {
+            get
+            {
+                if (destroyed)
+                    throw new InvalidOperationException("GameObject " + name + " was destroyed and is still used");
+                return ownTransform;
+            }
+        }
         public bool activeSelf { get; private set; } = true;
 
         // A live object of the scene by name.
@@ -101,7 +111,7 @@ namespace UnityEngine
         {
             destroyed = true;
             components.ForEach(c => c.destroyed = true);
-            foreach (Transform child in transform)
+            foreach (Transform child in ownTransform)
                 child.gameObject.Kill();
             Engine.objects.Remove(this);
         }

@@ -234,6 +234,12 @@ public class GameTests
         var upright = midSlice.rotation;
         Play("frames 1");
         Assert.NotEqual(upright, midSlice.rotation);
+        // A second press finds no slice left to take out, and the taken one keeps turning.
+        Play("click Shapes extractSlice", "frames 1");
+        Near(new Vector3(110, 80, 150), midSlice.position);
+        // The extracted slice goes with the lost body; the next body gets a new shape.
+        Play("gone 1", "frames 1", Person(2, 2.3f), "frames 1");
+        Assert.Same(Find("Body:2").transform, Find("childShape").transform.parent);
     }
 
     [Fact]
