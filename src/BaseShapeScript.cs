@@ -111,10 +111,9 @@ public class BaseShapeScript : MonoBehaviour
                     bodyFound = true;
                 }
 
-                // A tracked body that is not the followed one replaces it when no match has been
-                // seen earlier in the same frame. The result depends on the order of the data
-                // array: if a stranger comes before the followed body, the stranger takes over.
-                if (!bodyFound)
+                // A tracked body that is not the followed one replaces it only when the followed
+                // body is missing from this frame's data, wherever the stranger stands in the array.
+                if (!bodyFound && !Array.Exists(data, b => b != null && b.IsTracked && b.TrackingId == trackingBod))
                 {
                     Destroy(_body);
                     trackingBod = body.TrackingId;

@@ -111,7 +111,8 @@ public class BodyInitialize : BaseShapeScript
                         _bodyFound = true;
                     }
 
-                    if (!_bodyFound)
+                    // The current user is replaced only when missing from this frame's data.
+                    if (!_bodyFound && !System.Array.Exists(data, b => b != null && b.IsTracked && b.TrackingId == _trackingBod))
                     {
                         Destroy(_bodyInit);
                         _trackingBod = body.TrackingId;

@@ -163,13 +163,17 @@ public class GameTests
         Assert.Null(Find("Body:2"));
     }
 
+    // "gone 1" and person 1 again within one frame put the stranger first in the sensor's list.
     [Fact]
-    public void AStrangerListedBeforeTheFollowedBodyTakesOver()
+    public void AStrangerListedBeforeTheFollowedBodyDoesNotTakeOver()
     {
+        Play(Person(1, 1.9f), "frames 1", "gone 1", Person(2, 1.9f, "Head FootLeft"), Person(1, 1.9f), "frames 1");
+        Assert.Equal("All good", Shown("Center Panel"));
+        Play("gone 1", "gone 2");
         EnterGame();
         Play(Person(1, 2.3f), "frames 1", "gone 1", Person(2, 2.3f), Person(1, 2.3f), "frames 1");
-        Assert.Null(Find("Body:1"));
-        Assert.NotNull(Find("Body:2"));
+        Assert.NotNull(Find("Body:1"));
+        Assert.Null(Find("Body:2"));
     }
 
     [Fact]
