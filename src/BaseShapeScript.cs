@@ -153,7 +153,8 @@ public class BaseShapeScript : MonoBehaviour
     {
         // Clearing the id makes the next FixedUpdate adopt the first tracked body again. That
         // recreates the body object through this class's CreateBodyObject and reloads the
-        // calibration.
+        // calibration. The old object goes first, so it is not found and given a second shape.
+        Destroy(_body);
         trackingBod = 0;
     }
 

@@ -304,8 +304,9 @@ public class GameTests
         BodyInitialize.farVect = new Vector2(290, -80);
         Play("frames 1");
         Assert.Equal(50, Find("Torso").transform.position.y, 3);
-        Play("click TorsoScript resetBody", "frames 5");
+        Play("click TorsoScript resetBody", "click Shapes resetBody", "click Warning resetBody", "frames 5");
         Assert.Equal(40, Find("Torso").transform.position.y, 3);
+        Assert.Equal(new[] { "Torso", "childShape" }, Find("Body:1").transform.Cast<Transform>().Select(t => t.gameObject.name));
     }
 
     [Fact]
