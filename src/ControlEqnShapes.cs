@@ -237,9 +237,9 @@ public class ControlEqnShapes : BaseShapeScript
         // Example: hands 100 units apart gives 100/25*4 = 16.
         float size = ((handLeftPoint - handRightPoint).magnitude / 25) * 4; // calculates the scale of the body based on distance from both hands
         shape.localScale = new Vector3(size, size, size);
-        // Yaw follows the depth difference between the hands, 1.7 degrees per unit.
-        // shape.localRotation.x and z are quaternion components, not degrees.
-        shape.localRotation = Quaternion.Euler(new Vector3(shape.localRotation.x, 1.7f * (handLeftPoint.z - handRightPoint.z), shape.localRotation.z)); //z rotation gets set by xml parser elsewhere
+        // Yaw follows the depth difference between the hands, 1.7 degrees per unit; the x and z
+        // angles are kept.
+        shape.localRotation = Quaternion.Euler(new Vector3(shape.localRotation.eulerAngles.x, 1.7f * (handLeftPoint.z - handRightPoint.z), shape.localRotation.eulerAngles.z)); //z rotation gets set by xml parser elsewhere
 
         //the code below dictates the tilt of the object when the person is carrying or folding the object, for use on subsequent slice extraction GUI
         if (body.HandRightState == HandState.Closed && body.HandLeftState == HandState.Closed)
@@ -261,7 +261,7 @@ public class ControlEqnShapes : BaseShapeScript
         if (close)
         {
             // Pitch is three times the change in hand height since the grip locked.
-            shape.localRotation = Quaternion.Euler(new Vector3(((handLeftPoint.y + handRightPoint.y) / 2 - yPos) * 3, 1.7f * (handLeftPoint.z - handRightPoint.z), shape.localRotation.z));
+            shape.localRotation = Quaternion.Euler(new Vector3(((handLeftPoint.y + handRightPoint.y) / 2 - yPos) * 3, 1.7f * (handLeftPoint.z - handRightPoint.z), shape.localRotation.eulerAngles.z));
         }
 
         if (body.HandRightState != HandState.Closed && body.HandLeftState != HandState.Closed)

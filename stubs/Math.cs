@@ -83,6 +83,20 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
+        // Degrees from 0 to 360 that Euler turns back into this rotation.
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                double ex = Math.Asin(Math.Clamp(2 * (w * x - y * z), -1, 1));
+                double ey = Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
+                double ez = Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
+            }
+        }
+
+        static float Degrees(double radians) { return (float)((radians * 180 / Math.PI + 360) % 360); }
+
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(

@@ -204,8 +204,9 @@ public class GameTests
         Assert.Equal(0.256, shape.rotation.x, 3);
         Play(Person(1, 2.3f, extra: "HandLeft=-0.3,0.3,2.0 HandRight=0.3,0.3,2.1 left=Open right=Open"), "frames 29");
         Assert.Equal(0.256, shape.rotation.x, 3);
-        Play("frames 2");
-        Assert.True(shape.rotation.x < 0.01f);
+        // The 30th open frame releases the grip: the pitch then stays, and no longer follows the hands.
+        Play("frames 1", Person(1, 2.3f, extra: "HandLeft=-0.3,0.1,2.0 HandRight=0.3,0.1,2.1"), "frames 1");
+        Assert.Equal(0.256, shape.rotation.x, 3);
     }
 
     [Fact]
