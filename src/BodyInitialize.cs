@@ -70,8 +70,7 @@ public class BodyInitialize : BaseShapeScript
 
     void FixedUpdate()
     {
-        // After calibration finishes, tracking stops, but the Return key is still read every
-        // frame.
+        // After calibration finishes, tracking and the Return key stop being read.
         if (!done)
         {
             _bodyFound = false;
@@ -128,9 +127,8 @@ public class BodyInitialize : BaseShapeScript
                 setPanels(center, "No user detected", Color.red);
             }
         }
-        // Return skips calibration with fixed near and far values and starts the countdown.
-        // Pressing it again starts another coroutine.
-        if (Input.GetKeyDown(KeyCode.Return))
+        // Return skips calibration with fixed near and far values and starts the countdown, once.
+        if (!done && Input.GetKeyDown(KeyCode.Return))
         {
             nearVect = new Vector2(194.1f, -86.7f);
             farVect = new Vector2(276.4f, -86.5f);
@@ -267,7 +265,7 @@ public class BodyInitialize : BaseShapeScript
                     setPanels(mid, "Too close. Step back", Color.red);
                 }
                 //once in frame, a recording process is initialized when the ball is at floor near "1"
-                else if (Foot_Pos.z >= 170 || Foot_Pos.z <= 210)
+                else if (Foot_Pos.z >= 170 && Foot_Pos.z <= 210)
                 {
                     frames1 = userStandStill(frames1, Foot_Pos);
                     // The buffer's first slot fills only after numFloorFrames steady samples. Only
@@ -288,8 +286,7 @@ public class BodyInitialize : BaseShapeScript
                     setPanels(mid, "Foot not detected", Color.magenta); //most likely because too close
                     countStand = 20;
                 }
-                // The far spot must be 270 to 310 deep. As in the near phase, the last else-if
-                // always passes within that range.
+                // The far spot must be 270 to 310 deep, and is recorded from 280 to 300.
                 else if (Foot_Pos.z < 270)
                 {
                     frames2 = new Vector3[numFloorFrames];
@@ -301,7 +298,7 @@ public class BodyInitialize : BaseShapeScript
                     frames2 = new Vector3[numFloorFrames];
                     setPanels(mid, "Too far. Step forward", Color.red);
                 }
-                else if (Foot_Pos.z >= 280 || Foot_Pos.z <= 300)
+                else if (Foot_Pos.z >= 280 && Foot_Pos.z <= 300)
                 {
                     frames2 = userStandStill(frames2, Foot_Pos);
                     if (frames2[0] != Vector3.zero)
