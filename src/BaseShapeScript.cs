@@ -30,7 +30,7 @@ public class BaseShapeScript : MonoBehaviour
     private Vector2 far;
     /// <summary>
     /// Zero means no body is followed yet. The next tracked body in the frame is then adopted, and
-    /// resetBody sets this back to zero.
+    /// resetBody or a frame with no tracked body sets this back to zero.
     /// </summary>
     private UInt64 trackingBod = 0;
 
@@ -128,9 +128,10 @@ public class BaseShapeScript : MonoBehaviour
         if (!bodyFound)
         {
             // Destroy on a null _body is ignored by Unity, so frames with no tracked body do no
-            // harm. The field keeps pointing at the destroyed object until a body is created
-            // again.
+            // harm. Clearing the id lets the next tracked body, the same person too, get a new
+            // object instead of the destroyed one.
             Destroy(_body);
+            trackingBod = 0;
         }
     }
     //this method groups the methods that have to do with tracking together into one object

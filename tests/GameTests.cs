@@ -161,6 +161,9 @@ public class GameTests
         Assert.NotNull(Find("Body:2"));
         Play("gone 2", "frames 1");
         Assert.Null(Find("Body:2"));
+        // Back under the same id, the person gets a new body object.
+        Play(Person(2, 2.3f), "frames 1");
+        Assert.Same(Find("Body:2").transform, Find("Torso").transform.parent);
     }
 
     // "gone 1" and person 1 again within one frame put the stranger first in the sensor's list.
