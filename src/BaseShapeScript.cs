@@ -209,7 +209,7 @@ public class BaseShapeScript : MonoBehaviour
 
         // The sum over all slots equals the sum over filled slots, because empty slots are zero.
         // Example: [0,0,0,4,6] gives 10/2 = 5.
-        return avgSum/ (float) arrayFrames;
+        return avgSum / arrayFrames;
     }
 
     //these virtual methods are overwritten by the other scripts in Assets to render

@@ -344,7 +344,7 @@ public class BodyInitialize : BaseShapeScript
         countBlink++;
 
         // The 42-frame cycle shows the text for 26 frames and hides it for 16, through its alpha.
-        if (countBlink > 25 && countBlink < (int)(42))
+        if (countBlink > 25 && countBlink < 42)
         {
             text.color = new Color(color.r, color.g, color.b, 0);
         }
