@@ -201,7 +201,7 @@ public class BaseShapeScript : MonoBehaviour
         }
         
         //sum of all elements coordinates
-        Vector3 avgSum = new Vector3(0,0,0);
+        Vector3 avgSum = Vector3.zero;
         for (int i = 0; i < frames.Length; i++)
         {
             avgSum += frames[i];

@@ -186,7 +186,6 @@ public class BodyInitialize : BaseShapeScript
         var leftFoot = body.Joints[JointType.FootLeft];
         var rightFoot = body.Joints[JointType.FootRight];
         var head = body.Joints[JointType.Head];
-        Vector3 Foot_Pos = new Vector3(rightFoot.Position.X * _scaleCoord, rightFoot.Position.Y * _scaleCoord, rightFoot.Position.Z * _scaleCoord);
         // An untracked head together with untracked feet is read as the player being too close; an
         // untracked head on its own as the camera aimed too low.
         if (head.TrackingState != TrackingState.Tracked) //head not tracked means most likely feet are not being tracked
