@@ -40,8 +40,8 @@ public class BodyInitialize : BaseShapeScript
     /// <summary>
     /// These are static, so the buffers are shared by every instance and outlive any single one.
     /// </summary>
-    private static Vector3[] frames1;
-    private static Vector3[] frames2;
+    private static Vector3[] nearFrames;
+    private static Vector3[] farFrames;
     private ulong _trackingBod;
     private float _scaleCoord;
     private bool done;
@@ -55,8 +55,8 @@ public class BodyInitialize : BaseShapeScript
     //initializes the parent and child panels
     void Awake()
     {
-        frames1 = new Vector3[numFloorFrames];
-        frames2 = new Vector3[numFloorFrames];
+        nearFrames = new Vector3[numFloorFrames];
+        farFrames = new Vector3[numFloorFrames];
         _scaleCoord = getScale();
         done = false;
         top = parentPanel.transform.FindChild("Top Panel").gameObject;
@@ -242,11 +242,11 @@ public class BodyInitialize : BaseShapeScript
         {
             // An empty first slot means the near capture is not finished, so the near phase runs.
             // Once the buffer is full, the far phase takes over.
-            if (frames1[0] == Vector3.zero)
+            if (nearFrames[0] == Vector3.zero)
             {
                 if (rightFoot.TrackingState != TrackingState.Tracked)
                 {
-                    frames1 = new Vector3[numFloorFrames];
+                    nearFrames = new Vector3[numFloorFrames];
                     setPanels(mid, "Foot not detected", Color.magenta); //most likely because too close
                     countStand = 20;
                 }
@@ -254,55 +254,55 @@ public class BodyInitialize : BaseShapeScript
                 //to line their feet up with the floor and keep in frame
                 else if (Foot_Pos.z > 210)
                 {
-                    frames1 = new Vector3[numFloorFrames];
+                    nearFrames = new Vector3[numFloorFrames];
                     Text text = setPanels(mid, "Step forward", Color.black);
                     blinkText(text, Color.black); //blinks the text
                 }
                 else if (Foot_Pos.z < 170)
                 {
-                    frames1 = new Vector3[numFloorFrames];
+                    nearFrames = new Vector3[numFloorFrames];
                     setPanels(mid, "Too close. Step back", Color.red);
                 }
                 //once in frame, a recording process is initialized when the ball is at floor near "1"
                 else if (Foot_Pos.z >= 170 && Foot_Pos.z <= 210)
                 {
-                    frames1 = userStandStill(frames1, Foot_Pos);
+                    nearFrames = userStandStill(nearFrames, Foot_Pos);
                     // The buffer's first slot fills only after numFloorFrames steady samples. Only
                     // then is nearVect taken, stored as depth and height.
-                    if (frames1[0] != Vector3.zero)
+                    if (nearFrames[0] != Vector3.zero)
                     {
-                        average = AvgLastFrames(Foot_Pos, frames1);
+                        average = AvgLastFrames(Foot_Pos, nearFrames);
                         nearVect = new Vector2(average.z, average.y);
                     }
                 }
             }
             //similar process to the code above except it runs for the far plane values.
-            if (frames1[0] != Vector3.zero)
+            if (nearFrames[0] != Vector3.zero)
             {
                 if (rightFoot.TrackingState != TrackingState.Tracked)
                 {
-                    frames2 = new Vector3[numFloorFrames];
+                    farFrames = new Vector3[numFloorFrames];
                     setPanels(mid, "Foot not detected", Color.magenta); //most likely because too close
                     countStand = 20;
                 }
                 // The far spot must be 270 to 310 deep, and is recorded from 280 to 300.
                 else if (Foot_Pos.z < 270)
                 {
-                    frames2 = new Vector3[numFloorFrames];
+                    farFrames = new Vector3[numFloorFrames];
                     Text text = setPanels(mid, "Step backwards", Color.black);
                     blinkText(text, Color.black);
                 }
                 else if (Foot_Pos.z > 310)
                 {
-                    frames2 = new Vector3[numFloorFrames];
+                    farFrames = new Vector3[numFloorFrames];
                     setPanels(mid, "Too far. Step forward", Color.red);
                 }
                 else if (Foot_Pos.z >= 280 && Foot_Pos.z <= 300)
                 {
-                    frames2 = userStandStill(frames2, Foot_Pos);
-                    if (frames2[0] != Vector3.zero)
+                    farFrames = userStandStill(farFrames, Foot_Pos);
+                    if (farFrames[0] != Vector3.zero)
                     {
-                        average = AvgLastFrames(Foot_Pos, frames2);
+                        average = AvgLastFrames(Foot_Pos, farFrames);
                         farVect = new Vector2(average.z, average.y);
                         // Finishing the far capture ends tracking in this scene and starts the
                         // countdown to the game.
