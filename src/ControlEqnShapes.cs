@@ -109,7 +109,7 @@ public class ControlEqnShapes : BaseShapeScript
 
                 // Rounding lets the disc at exactly 0 be found by name for extractSlice.
                 if (x == 0f)  // x == 0 means slice is a middle slice
-                    myDisc.name = "midSlice"; // identifies this slice for rendutilization
+                    myDisc.name = "midSlice"; // identifies this slice for extractSlice
 
                 myDisc.transform.position = new Vector3(x, 0f, 0f);
                 myDisc.transform.rotation = Quaternion.Euler(xRot, yRot, zRot);
